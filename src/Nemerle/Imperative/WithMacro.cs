@@ -1,0 +1,137 @@
+using Nemerle;
+using Nemerle.Builtins;
+using Nemerle.Collections;
+using Nemerle.Compiler;
+using Nemerle.Compiler.Parsetree;
+using Nemerle.Core;
+using Nemerle.Utility;
+
+namespace Nemerle.Imperative
+{
+  public sealed class withMacro : IMacro
+  {
+    private static MacroUsageAttribute my_usage;
+    private static readonly list<string> keywords;
+
+    public withMacro()
+    {
+    }
+
+    static withMacro()
+    {
+      // The last MacroUsageAttribute found wins; with none, Usage stays null and IsInherited is
+      // false.
+      object[] attributes = typeof(withMacro).GetCustomAttributes(false);
+      for (int i = 0; i < attributes.Length; i++)
+      {
+        MacroUsageAttribute usage = attributes[i] as MacroUsageAttribute;
+        if (usage != null)
+          my_usage = usage;
+      }
+      keywords = list<string>.Nil._N_constant_object;
+    }
+
+    public Location Location
+    {
+      get { return new Location(Location.GetFileIndex("WithMacro.n"), 16, 3); }
+    }
+
+    public bool IsInherited
+    {
+      get { return my_usage != null && my_usage.Inherited; }
+    }
+
+    public list<string> Keywords
+    {
+      get { return keywords; }
+    }
+
+    public MacroUsageAttribute Usage
+    {
+      get { return my_usage; }
+    }
+
+    public bool IsTailRecursionTransparent
+    {
+      get { return false; }
+    }
+
+    public string GetName()
+    {
+      return "with";
+    }
+
+    public string Name
+    {
+      get { return "with"; }
+    }
+
+    public string Namespace
+    {
+      get { return "Nemerle.Imperative"; }
+    }
+
+    public string GetNamespace()
+    {
+      return "Nemerle.Imperative";
+    }
+
+    public list<SyntaxElement> CallTransform(list<PExpr> trans_p)
+    {
+      list<SyntaxElement> result = list<SyntaxElement>.Nil._N_constant_object;
+      list<PExpr> rest = trans_p;
+      // At most three arguments are wrapped; a fourth or later one is dropped, but three still
+      // reach Run and fail its two-argument check with a count of 3.
+      for (int i = 0; i < 3; i++)
+      {
+        list<PExpr>.Cons cons = rest as list<PExpr>.Cons;
+        if (cons == null)
+        {
+          // A tail that is neither a cons cell nor the shared Nil instance is not a well-formed
+          // list, so the match fails instead of being treated as empty.
+          if ((object)rest != (object)list<PExpr>.Nil._N_constant_object)
+            throw new MatchFailureException();
+          break;
+        }
+        result = new list<SyntaxElement>.Cons(new SyntaxElement.Expression(cons.hd), result);
+        rest = cons.tl;
+      }
+      // Elements were prepended, so reversing restores the original argument order.
+      return NList.Rev(result);
+    }
+
+    public PExpr Run(Typer typer, list<SyntaxElement> parms)
+    {
+      list<SyntaxElement>.Cons first = parms as list<SyntaxElement>.Cons;
+      if (first != null)
+      {
+        SyntaxElement.Expression b = first.hd as SyntaxElement.Expression;
+        list<SyntaxElement>.Cons second = first.tl as list<SyntaxElement>.Cons;
+        if (b != null && second != null)
+        {
+          SyntaxElement.Expression a = second.hd as SyntaxElement.Expression;
+          // Exactly two expressions are accepted; the list must end after the second, compared by
+          // identity with the shared Nil.
+          if (a != null && (object)second.tl == (object)list<SyntaxElement>.Nil._N_constant_object)
+            return WithMacroImpl.Run(b.body, a.body);
+        }
+      }
+
+      int count = parms.Length;
+      string s = parms.ToString(", ");
+      Message.Error(Location.Default,
+        "macro `with' expects following list of arguments: (PExpr, PExpr) "
+        + "got some " + count.ToString() + " parameters [" + s + "]");
+      // Recovery is thrown after the error is reported so compilation can continue past this call.
+      throw new Recovery();
+    }
+
+    public Tuple<GrammarElement, Function<list<SyntaxElement>, list<SyntaxElement>>> SyntaxExtension()
+    {
+      // No custom grammar is added; the parsed elements pass through unchanged.
+      return new Tuple<GrammarElement, Function<list<SyntaxElement>, list<SyntaxElement>>>(
+        null,
+        new Identity<list<SyntaxElement>, list<SyntaxElement>>());
+    }
+  }
+}
