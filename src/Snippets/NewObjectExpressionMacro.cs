@@ -3,6 +3,7 @@ using Nemerle.Compiler;
 using PT = Nemerle.Compiler.Parsetree;
 using SyntaxList = Nemerle.Core.list<Nemerle.Compiler.Parsetree.SyntaxElement>;
 using ExprList = Nemerle.Core.list<Nemerle.Compiler.Parsetree.PExpr>;
+using FieldList = Nemerle.Core.list<string>;
 using SyntaxTransform = Nemerle.Builtins.Function<Nemerle.Core.list<Nemerle.Compiler.Parsetree.SyntaxElement>, Nemerle.Core.list<Nemerle.Compiler.Parsetree.SyntaxElement>>;
 
 namespace Snippets
@@ -89,6 +90,8 @@ namespace Snippets
       {
         result = new SyntaxList.Cons(new PT.SyntaxElement.Expression(first.hd), result);
         var second = first.tl as ExprList.Cons;
+        if (second != null && !(second.tl is ExprList.Nil))
+          throw new Nemerle.Core.MatchFailureException();
         if (second != null)
           result = new SyntaxList.Cons(new PT.SyntaxElement.Expression(second.hd), result);
         else if (!(first.tl is ExprList.Nil))
@@ -127,6 +130,30 @@ namespace Snippets
       // produced.
       SyntaxTransform transform = new Nemerle.Utility.Identity<SyntaxList, SyntaxList>();
       return new Nemerle.Builtins.Tuple<GrammarElement, SyntaxTransform>(grammar, transform);
+    }
+  }
+
+  internal static class NewObjectImpl
+  {
+    // Defines a class with a field for each `name = value` of the body, in order, and expands to the
+    // `with` expansion of a new instance of it with the same body.
+    public static PT.PExpr Run(Typer typer, PT.PExpr body)
+    {
+      var sequence = body as PT.PExpr.Sequence;
+      var statements = sequence != null ? sequence.body : new ExprList.Cons(body, ExprList.Nil._N_constant_object);
+      FieldList fields = FieldList.Nil._N_constant_object;
+      for (var cons = statements as ExprList.Cons; cons != null; cons = cons.tl as ExprList.Cons)
+      {
+        var name = (cons.hd as PT.PExpr.Assign)?.target as PT.PExpr.Ref;
+        if (name == null)
+        {
+          Message.Error(Location.Default, "macro `NewObjectExpression' expects statements of the form name = value, got " + cons.hd.ToString());
+          throw new Recovery();
+        }
+        fields = new FieldList.Cons(name.name, fields);
+      }
+      var constructor = new PT.PExpr.Call(new PT.PExpr.Ref(typer.DefineClass(NList.Rev(fields))), ExprList.Nil._N_constant_object);
+      return Nemerle.Imperative.WithMacroImpl.Run(constructor, body);
     }
   }
 }

@@ -80,8 +80,8 @@ namespace Nemerle.Imperative
     {
       list<SyntaxElement> result = list<SyntaxElement>.Nil._N_constant_object;
       list<PExpr> rest = trans_p;
-      // At most three arguments are wrapped; a fourth or later one is dropped, but three still
-      // reach Run and fail its two-argument check with a count of 3.
+      // At most three arguments are wrapped; a longer list fails the match, and three still reach
+      // Run and fail its two-argument check with a count of 3.
       for (int i = 0; i < 3; i++)
       {
         list<PExpr>.Cons cons = rest as list<PExpr>.Cons;
@@ -96,6 +96,8 @@ namespace Nemerle.Imperative
         result = new list<SyntaxElement>.Cons(new SyntaxElement.Expression(cons.hd), result);
         rest = cons.tl;
       }
+      if ((object)rest != (object)list<PExpr>.Nil._N_constant_object)
+        throw new MatchFailureException();
       // Elements were prepended, so reversing restores the original argument order.
       return NList.Rev(result);
     }
@@ -132,6 +134,26 @@ namespace Nemerle.Imperative
       return new Tuple<GrammarElement, Function<list<SyntaxElement>, list<SyntaxElement>>>(
         null,
         new Identity<list<SyntaxElement>, list<SyntaxElement>>());
+    }
+  }
+
+  internal static class WithMacroImpl
+  {
+    // Evaluates obj once into _N_with, runs the block (or the one statement) with each `name = value`
+    // set on that member of _N_with, and ends with _N_with.
+    public static PExpr Run(PExpr obj, PExpr block)
+    {
+      PExpr temp = new PExpr.Ref("_N_with");
+      PExpr.Sequence sequence = block as PExpr.Sequence;
+      list<PExpr> statements = sequence != null ? sequence.body : new list<PExpr>.Cons(block, list<PExpr>.Nil._N_constant_object);
+      list<PExpr> result = new list<PExpr>.Cons(new PExpr.Define(temp, obj), list<PExpr>.Nil._N_constant_object);
+      for (list<PExpr>.Cons cons = statements as list<PExpr>.Cons; cons != null; cons = cons.tl as list<PExpr>.Cons)
+      {
+        PExpr.Assign assign = cons.hd as PExpr.Assign;
+        PExpr.Ref name = assign?.target as PExpr.Ref;
+        result = new list<PExpr>.Cons(name == null ? cons.hd : new PExpr.Assign(new PExpr.Member(temp, name.name), assign.source), result);
+      }
+      return new PExpr.Sequence(NList.Rev(new list<PExpr>.Cons(temp, result)));
     }
   }
 }
