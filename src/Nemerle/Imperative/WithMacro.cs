@@ -107,15 +107,15 @@ namespace Nemerle.Imperative
       list<SyntaxElement>.Cons first = parms as list<SyntaxElement>.Cons;
       if (first != null)
       {
-        SyntaxElement.Expression b = first.hd as SyntaxElement.Expression;
+        SyntaxElement.Expression obj = first.hd as SyntaxElement.Expression;
         list<SyntaxElement>.Cons second = first.tl as list<SyntaxElement>.Cons;
-        if (b != null && second != null)
+        if (obj != null && second != null)
         {
-          SyntaxElement.Expression a = second.hd as SyntaxElement.Expression;
+          SyntaxElement.Expression block = second.hd as SyntaxElement.Expression;
           // Exactly two expressions are accepted; the list must end after the second, compared by
           // identity with the shared Nil.
-          if (a != null && (object)second.tl == (object)list<SyntaxElement>.Nil._N_constant_object)
-            return WithMacroImpl.Run(b.body, a.body);
+          if (block != null && (object)second.tl == (object)list<SyntaxElement>.Nil._N_constant_object)
+            return WithMacroImpl.Run(obj.body, block.body);
         }
       }
 
