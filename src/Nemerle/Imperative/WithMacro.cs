@@ -89,14 +89,14 @@ namespace Nemerle.Imperative
         {
           // A tail that is neither a cons cell nor the shared Nil instance is not a well-formed
           // list, so the match fails instead of being treated as empty.
-          if ((object)rest != (object)list<PExpr>.Nil._N_constant_object)
+          if (rest != list<PExpr>.Nil._N_constant_object)
             throw new MatchFailureException();
           break;
         }
         result = new list<SyntaxElement>.Cons(new SyntaxElement.Expression(cons.hd), result);
         rest = cons.tl;
       }
-      if ((object)rest != (object)list<PExpr>.Nil._N_constant_object)
+      if (rest != list<PExpr>.Nil._N_constant_object)
         throw new MatchFailureException();
       // Elements were prepended, so reversing restores the original argument order.
       return NList.Rev(result);
@@ -114,7 +114,7 @@ namespace Nemerle.Imperative
           SyntaxElement.Expression block = second.hd as SyntaxElement.Expression;
           // Exactly two expressions are accepted; the list must end after the second, compared by
           // identity with the shared Nil.
-          if (block != null && (object)second.tl == (object)list<SyntaxElement>.Nil._N_constant_object)
+          if (block != null && second.tl == list<SyntaxElement>.Nil._N_constant_object)
             return WithMacroImpl.Run(obj.body, block.body);
         }
       }
