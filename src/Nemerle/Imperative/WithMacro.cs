@@ -119,11 +119,9 @@ namespace Nemerle.Imperative
         }
       }
 
-      int count = parms.Length;
-      string s = parms.ToString(", ");
       Message.Error(Location.Default,
         "macro `with' expects following list of arguments: (PExpr, PExpr) "
-        + "got some " + count.ToString() + " parameters [" + s + "]");
+        + "got some " + parms.Length.ToString() + " parameters [" + parms.ToString(", ") + "]");
       // Recovery is thrown after the error is reported so compilation can continue past this call.
       throw new Recovery();
     }
