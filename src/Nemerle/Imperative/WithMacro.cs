@@ -86,16 +86,12 @@ namespace Nemerle.Imperative
       {
         list<PExpr>.Cons cons = rest as list<PExpr>.Cons;
         if (cons == null)
-        {
-          // A tail that is neither a cons cell nor the shared Nil instance is not a well-formed
-          // list, so the match fails instead of being treated as empty.
-          if (rest != list<PExpr>.Nil._N_constant_object)
-            throw new MatchFailureException();
           break;
-        }
         result = new list<SyntaxElement>.Cons(new SyntaxElement.Expression(cons.hd), result);
         rest = cons.tl;
       }
+      // A longer list, or a tail that is neither a cons cell nor the shared Nil instance, is not
+      // matched, so the match fails instead of it being treated as empty.
       if (rest != list<PExpr>.Nil._N_constant_object)
         throw new MatchFailureException();
       // Elements were prepended, so reversing restores the original argument order.
