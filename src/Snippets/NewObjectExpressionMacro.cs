@@ -139,10 +139,8 @@ namespace Snippets
     // `with` expansion of a new instance of it with the same body.
     public static PT.PExpr Run(Typer typer, PT.PExpr body)
     {
-      var sequence = body as PT.PExpr.Sequence;
-      var statements = sequence != null ? sequence.body : new ExprList.Cons(body, ExprList.Nil._N_constant_object);
       FieldList fields = FieldList.Nil._N_constant_object;
-      for (var cons = statements as ExprList.Cons; cons != null; cons = cons.tl as ExprList.Cons)
+      for (var cons = Nemerle.Imperative.WithMacroImpl.Statements(body) as ExprList.Cons; cons != null; cons = cons.tl as ExprList.Cons)
       {
         var name = (cons.hd as PT.PExpr.Assign)?.target as PT.PExpr.Ref;
         if (name == null)

@@ -138,16 +138,21 @@ namespace Nemerle.Imperative
     public static PExpr Run(PExpr obj, PExpr block)
     {
       PExpr temp = new PExpr.Ref("_N_with");
-      PExpr.Sequence sequence = block as PExpr.Sequence;
-      list<PExpr> statements = sequence != null ? sequence.body : new list<PExpr>.Cons(block, list<PExpr>.Nil._N_constant_object);
       list<PExpr> result = new list<PExpr>.Cons(new PExpr.Define(temp, obj), list<PExpr>.Nil._N_constant_object);
-      for (list<PExpr>.Cons cons = statements as list<PExpr>.Cons; cons != null; cons = cons.tl as list<PExpr>.Cons)
+      for (list<PExpr>.Cons cons = Statements(block) as list<PExpr>.Cons; cons != null; cons = cons.tl as list<PExpr>.Cons)
       {
         PExpr.Assign assign = cons.hd as PExpr.Assign;
         PExpr.Ref name = assign?.target as PExpr.Ref;
         result = new list<PExpr>.Cons(name == null ? cons.hd : new PExpr.Assign(new PExpr.Member(temp, name.name), assign.source), result);
       }
       return new PExpr.Sequence(NList.Rev(new list<PExpr>.Cons(temp, result)));
+    }
+
+    // The statements of a block, or the one statement that stands in its place.
+    public static list<PExpr> Statements(PExpr block)
+    {
+      PExpr.Sequence sequence = block as PExpr.Sequence;
+      return sequence != null ? sequence.body : new list<PExpr>.Cons(block, list<PExpr>.Nil._N_constant_object);
     }
   }
 }
